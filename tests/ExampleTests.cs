@@ -11,6 +11,7 @@ namespace AjaxConnectedPageViewer.Tests
     using System.Web;
     using System.Web.UI;
     using System.Web.UI.HtmlControls;
+    using Microsoft.SharePoint.WebPartPages.Communication;
     using Xunit;
 
     // Serves example/ on loopback, as its README command does, for the tests of the jobs.
@@ -99,6 +100,20 @@ namespace AjaxConnectedPageViewer.Tests
             StringWriter html = new StringWriter();
             ((Control)Activator.CreateInstance(part)).RenderControl(new HtmlTextWriter(html));
             Assert.Contains("<FONT COLOR='RED'>Not Connected.</FONT>", html.ToString());
+        }
+
+        [Fact]
+        public void ViewerBuiltBeforeTheCellCameShowsTheLink()
+        {
+            AjaxPageViewerWP viewer = new AjaxPageViewerWP();
+            new Page().Controls.Add(viewer);
+            viewer.PartCommunicationConnect("Cell_Consumer_Interface_WPQ_", null, "Cell_Provider_Interface_WPQ_", ConnectionRunAt.Client);
+            viewer.FindControl("iFramePageViewer");
+            viewer.CellReady(null, new CellReadyEventArgs { Cell = "http://www.yahoo.com" });
+            StringWriter html = new StringWriter();
+            viewer.RenderControl(new HtmlTextWriter(html));
+            Assert.Contains("frameborder=\"0\" src=\"http://www.yahoo.com\"></IFRAME>", html.ToString());
+            Assert.DoesNotContain("Empty", html.ToString());
         }
 
         [Theory]

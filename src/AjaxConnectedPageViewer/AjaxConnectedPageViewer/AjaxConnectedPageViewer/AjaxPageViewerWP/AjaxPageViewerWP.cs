@@ -82,6 +82,14 @@ namespace AjaxConnectedPageViewer
             if (cellReadyArgs.Cell != null)
             {
                 ContentLink = cellReadyArgs.Cell.ToString();
+                if (ChildControlsCreated && !String.IsNullOrEmpty(ContentLink))
+                {
+                    // Controls built before the cell came show "Empty" and an IFRAME with no src: give it the link.
+                    HtmlGenericControl iFramePageViewer = (HtmlGenericControl)FindControl("iFramePageViewer");
+                    if (iFramePageViewer.Attributes["src"] == null)
+                        updatePanel2.ContentTemplateContainer.Controls.RemoveAt(1);
+                    iFramePageViewer.Attributes["src"] = ContentLink;
+                }
             }
         }
         #endregion
